@@ -177,10 +177,9 @@ namespace MovieMaker.HtmlService
 
         private void ConverterDivToGraphic(XmlElement HtmlDocument, ref List<EditItemBase> items, string className = "svgelement")
         {
-            // The XPath starts with "//", so the search runs over the whole document, not only
-            // under the element passed in. Groups therefore collect every child-class element in
-            // the page.
-            XmlNodeList xmlNodeList = HtmlDocument.SelectNodes($"//div[@class='{className}']");
+            // The XPath starts with ".//", so the search runs only under the element passed in.
+            // Each group therefore collects only its own child-class elements.
+            XmlNodeList xmlNodeList = HtmlDocument.SelectNodes($".//div[@class='{className}']");
             foreach (XmlElement div in xmlNodeList)
             {
                 SvgItemModel item = new SvgItemModel();
@@ -240,7 +239,7 @@ namespace MovieMaker.HtmlService
 
         private void ConverterSvgToGraphic(XmlElement HtmlDocument, ref List<EditItemBase> items, string className = "svgelement")
         {
-            XmlNodeList xmlNodeList = HtmlDocument.SelectNodes($"//svg[@class='{className}']");
+            XmlNodeList xmlNodeList = HtmlDocument.SelectNodes($".//svg[@class='{className}']");
             foreach (XmlElement svgXmlElement in xmlNodeList)
             {
                 // create viewbox

@@ -74,9 +74,10 @@ namespace MovieMaker.HtmlService
                     // properties, only those keys are written back, with new values replacing old
                     // ones. When it is empty, all new values are written.
                     GetHtmlElementStyleProperty(containerElemet, writtenStyleProperty);
-                    // These dictionaries are shared across all items and cleared only by the
-                    // helper methods. Add throws if a key is already present, so every key added
-                    // here must be absent at this point.
+                    // These dictionaries are shared across all items, and the helper methods
+                    // leave the previous item's values in inlineStyleProperty, so it is emptied
+                    // before the new values are added.
+                    inlineStyleProperty.Clear();
                     inlineStyleProperty.Add("width", string.Format("{0}px", fontCanvasItem.Width * scale));//scalable
                     inlineStyleProperty.Add("height", string.Format("{0}px", fontCanvasItem.Height * scale));
                     inlineStyleProperty.Add("-webkit-transform", string.Format("rotate({0}deg)", fontCanvasItem.Rotate));
