@@ -275,7 +275,8 @@ namespace MovieMaker.HtmlService
         private void WriteSpanElementContent(XmlElement paragraphNode, XmlElement textElement, Dictionary<string, string> inlineStyles, Dictionary<string, string> writtenStyles, bool isStickerModel)
         {
             inlineStyles.Clear();
-            var runNodes = paragraphNode.SelectNodes("Run");
+            // The runs stand in the XAML namespace, so they are found by their local name.
+            var runNodes = paragraphNode.SelectNodes("*[local-name()='Run']");
             // A paragraph whose only run is empty becomes a span holding a br. This keeps the
             // blank line's height, which an empty div would not have.
             if (runNodes.Count == 1 && runNodes[0].InnerText.Length == 0)
