@@ -47,7 +47,7 @@ namespace MovieMaker.HtmlService.MarkupConverter
 							lexer.GetRawText(element.Name);
 							if (lexer.NextToken.Length > 0)
 							{
-								element.AppendChild(document.CreateTextNode(lexer.NextToken));
+								element.AppendChild(new RawText(lexer.NextToken, document));
 							}
 						}
 						else if (!closed)
@@ -119,6 +119,22 @@ namespace MovieMaker.HtmlService.MarkupConverter
 			}
 			closed |= lexer.NextTokenType == HtmlTokenType.EmptyTagEnd;
 			return element;
+		}
+
+		/// <summary>
+		/// The content of a script or style element, written out as it was read: a browser reads
+		/// no entities there, so "a &lt; b" would no longer be the same script.
+		/// </summary>
+		private class RawText : XmlText
+		{
+			public RawText(string data, XmlDocument document) : base(data, document)
+			{
+			}
+
+			public override void WriteTo(XmlWriter writer)
+			{
+				writer.WriteRaw(this.Data);
+			}
 		}
 
 		private static bool IsXmlName(string name)
