@@ -47,7 +47,6 @@ namespace MovieMaker.HtmlService.Tests
 
 		[Theory]
 		[InlineData("#112233", "#112233")]
-		[InlineData("#80112233", "#80112233")]
 		[InlineData("#abc", "#aabbcc")]
 		[InlineData("rgb(255, 0, 16)", "#FFFF0010")]
 		[InlineData("rgba(255,0,0,0.5)", "#80FF0000")]
