@@ -62,7 +62,6 @@ namespace MovieMaker.HtmlService.MarkupConverter
 				this.NextTokenType = HtmlTokenType.OpeningTagStart;
 				this._position += 1;
 				this._insideTag = true;
-				this._afterEqualSign = false;
 			}
 			else
 			{
