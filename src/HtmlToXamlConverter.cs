@@ -244,7 +244,8 @@ namespace MovieMaker.HtmlService
             {
                 // create viewbox
                 Hashtable divProperties;
-                SvgBoxModel item = CreateSvgViewbox(svgXmlElement, out divProperties);
+                // An svg with no shapes still becomes an empty box, so its place and background stay.
+                SvgBoxModel item = CreateSvgViewbox(svgXmlElement, out divProperties) ?? new SvgBoxModel();
 
                 // 计算错位
                 if (item != null)
@@ -377,7 +378,7 @@ namespace MovieMaker.HtmlService
                     switch (htmlElement.Name)
                     {
                         case "path":
-                            // A path with no "d" leaves svgBase null.
+                            // A path with no "d" leaves svgBase null, and it is skipped below.
                             if (localProperties.ContainsKey("d"))
                             {
                                 string data = localProperties["d"].ToString();
@@ -419,6 +420,10 @@ namespace MovieMaker.HtmlService
                                 };
                             }
                             break;
+                    }
+                    if (svgBase == null)
+                    {
+                        continue;
                     }
                     svgBase.Stroke = stroke;
                     svgBase.Fill = fill;
@@ -662,6 +667,8 @@ namespace MovieMaker.HtmlService
                     // Apply element properties
                     ApplyLocalProperties(htmlElement, localProperties);
 
+                    // The largest span size found under this child alone.
+                    double max = 0;
                     if (sourceChildNode.Name == "span")
                     {
                         if (localProperties.ContainsKey("font-size"))
@@ -683,7 +690,7 @@ namespace MovieMaker.HtmlService
                         {
                             // The nested maximum is merged into this level's maximum, so the size
                             // returned from a div covers every span inside it, at any depth.
-                            double max = AddBlock(htmlElement, sourceChildNode);
+                            max = AddBlock(htmlElement, sourceChildNode);
                             if (max > maxFontSize)
                             {
                                 maxFontSize = max;
@@ -692,7 +699,7 @@ namespace MovieMaker.HtmlService
                     }
                     else
                     {
-                        double max = AddBlock(htmlElement, sourceChildNode);
+                        max = AddBlock(htmlElement, sourceChildNode);
                         if (max > maxFontSize)
                         {
                             maxFontSize = max;
@@ -700,11 +707,12 @@ namespace MovieMaker.HtmlService
                     }
 
                     // Only a Paragraph takes on the largest font size found among its descendant
-                    // spans, so its line height follows its biggest text. A zero maximum means no
-                    // span set a size, and the paragraph's own FontSize is left alone.
-                    if (htmlElement.Name == "Paragraph" && maxFontSize > 0)
+                    // spans, not its earlier siblings', so its line height follows its biggest text.
+                    // A zero maximum means no span set a size, and the paragraph's own FontSize is
+                    // left alone.
+                    if (htmlElement.Name == "Paragraph" && max > 0)
                     {
-                        htmlElement.SetAttribute("FontSize", maxFontSize.ToString());
+                        htmlElement.SetAttribute("FontSize", max.ToString());
                     }
 
 

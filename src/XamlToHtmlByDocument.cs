@@ -212,6 +212,11 @@ namespace MovieMaker.HtmlService
             // The model's own scale is multiplied by the output scale. For example, ScaleX 1.5 on
             // the full-screen pass gives scale(3.6, ...).
             writtenStyles.Add("-webkit-transform", string.Format("scale({0}, {1})", (double)fontCanvasItem.ScaleX * scale, (double)fontCanvasItem.ScaleY * scale));
+            // The merge only emits keys of the existing style, so the key is added when missing.
+            if (!inlineStyles.ContainsKey("-webkit-transform"))
+            {
+                inlineStyles.Add("-webkit-transform", writtenStyles["-webkit-transform"]);
+            }
             if (fontCanvasItem.IsStickerModel)
             {
                 inlineStyles.Remove("font-family");
@@ -295,9 +300,9 @@ namespace MovieMaker.HtmlService
                 if (writtenStyles.ContainsKey(bg))
                 {
                     string margin = "margin";
-                    // A fully transparent background needs no margin compensation, so any margin
-                    // present is removed.
-                    if (writtenStyles[bg] == "transparent")
+                    // A fully transparent background (alpha 0 or the named colour) needs no margin
+                    // compensation, so any margin present is removed.
+                    if (writtenStyles[bg].Equals("transparent", StringComparison.OrdinalIgnoreCase) || writtenStyles[bg].EndsWith(",0)"))
                     {
                         if (writtenStyles.ContainsKey(margin))
                         {
@@ -425,7 +430,7 @@ namespace MovieMaker.HtmlService
                         writtenStyle.Add("text-decoration", "underline"); //xaml中作为附加属性
                         break;
                     case "TextIndent":
-                        writtenStyle.Add("text-indent", formattingAttribute.Value);
+                        writtenStyle.Add("text-indent", formattingAttribute.Value + "px");
                         break;
                     case "TextAlignment":
                         writtenStyle.Add("text-align", formattingAttribute.Value);

@@ -27,8 +27,8 @@ namespace MovieMaker.HtmlService.Converter
 			};
 			this._defaultHtmlPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "calc_div_html_size.html");
 			// The page must define setDivHtml, getBoundingClientRect and setStickerHtml, since the
-			// Calc methods call them by name.
-			this._chromiumWebBrowser.Load(new Uri(this._defaultHtmlPath).ToString());
+			// Calc methods call them by name; waiting for the load lets them run right after this.
+			Task.Run(() => this._chromiumWebBrowser.LoadUrlAsync(new Uri(this._defaultHtmlPath).ToString())).Wait();
 		}
 
 		public Size CalcHtmlSize(string divHtml)

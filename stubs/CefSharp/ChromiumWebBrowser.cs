@@ -1,6 +1,6 @@
 // Stand-in for CefSharp.OffScreen.ChromiumWebBrowser, which no registry here serves. It holds no
 // browser of its own: each evaluation hands on to Debian's headless Chromium (/usr/bin/chromium),
-// which loads a copy of the page at Size, replays the scripts evaluated since Load, runs this one
+// which loads a copy of the page at Size, replays the scripts evaluated since the load, runs this one
 // and writes its value into the DOM that --dump-dom prints.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -28,16 +28,18 @@ namespace CefSharp.OffScreen
 		{
 			if (!string.IsNullOrEmpty(address))
 			{
-				this.Load(address);
+				this.LoadUrlAsync(address);
 			}
 		}
 
 		public System.Drawing.Size Size { get; set; }
 
-		public void Load(string url)
+		// The page is read at each evaluation, so the load is done once its path is kept.
+		public Task LoadUrlAsync(string url)
 		{
 			this._pagePath = new Uri(url).LocalPath;
 			this._scripts.Clear();
+			return Task.CompletedTask;
 		}
 
 		public Task<JavascriptResponse> EvaluateScriptAsync(string script)

@@ -22,6 +22,8 @@ namespace MovieMaker.HtmlService.Tests
   <circle cx=""50"" cy=""25"" r=""20"" style=""fill:yellow""></circle>
   <rect x=""10"" y=""5"" width=""30"" height=""20""/>
 </svg>
+<svg class=""svgelement"" id=""s2"" style=""width:5%;height:5%;left:1%;top:1%""><path style=""stroke:#000000""/></svg>
+<svg class=""svgelement"" id=""s3"" style=""width:5%;height:5%;left:2%;top:2%""></svg>
 </body></html>";
 
 		private const string TextPage = @"<!DOCTYPE html>
@@ -70,7 +72,9 @@ namespace MovieMaker.HtmlService.Tests
 			SvgItemModel div = items.OfType<SvgItemModel>().Single(i => i.ID == "d1");
 			Assert.Equal(new object[] { -15d, 3, "#FF0000FF" }, new object[] { div.Rotate, div.Index, div.Background });
 
-			SvgBoxModel svg = items.OfType<SvgBoxModel>().Single();
+			// A path without data is skipped, and an svg with no shapes is an empty box.
+			Assert.Equal(new[] { 0, 0 }, items.OfType<SvgBoxModel>().Skip(1).Select(s => s.SvgItemList.Count));
+			SvgBoxModel svg = items.OfType<SvgBoxModel>().First();
 			Assert.Equal(new[] { 10d, 20d, 110d, 70d }, new[] { svg.Margin_Left, svg.Margin_Top, svg.Margin_Right, svg.Margin_Bottom });
 			Assert.Equal(new[] { 0.25, 0.2, 70, 10 }, new[] { svg.Width, svg.Height, svg.Left, svg.Top });
 			SvgPathModel path = (SvgPathModel)svg.SvgItemList[0];
@@ -87,14 +91,14 @@ namespace MovieMaker.HtmlService.Tests
 			string page = this.Write("page.html", SvgPage);
 			string fullScreen = Path.Combine(this._folder, "full.html");
 			var items = new HtmlToXamlConverter().Converter(page).ToList();
-			SvgBoxModel svg = items.OfType<SvgBoxModel>().Single();
+			SvgBoxModel svg = items.OfType<SvgBoxModel>().First();
 			svg.Left = 40;
 			svg.Width = 0.5;
 			svg.Rotate = 45;
 
 			new XamlToHtmlByDocument().SaveHtml(page, fullScreen, items);
 
-			SvgBoxModel saved = new HtmlToXamlConverter().Converter(page).OfType<SvgBoxModel>().Single();
+			SvgBoxModel saved = new HtmlToXamlConverter().Converter(page).OfType<SvgBoxModel>().First();
 			Assert.Equal(new[] { 40d, 10, 0.5, 0.2, 45 }, new[] { saved.Left, saved.Top, saved.Width, saved.Height, saved.Rotate });
 			Assert.Equal(3, saved.SvgItemList.Count);
 			Assert.Equal(File.ReadAllText(page), File.ReadAllText(fullScreen));
@@ -124,7 +128,8 @@ namespace MovieMaker.HtmlService.Tests
 			Assert.DoesNotContain("old", html);
 			string full = File.ReadAllText(fullScreen);
 			Assert.Contains("width : 480px; height : 192px;", full);
-			Assert.Contains("scale(2.4, 2.4)", full);
+			// Both text boxes get the scale, also the one whose style had no transform.
+			Assert.Equal(2, full.Split(new[] { "scale(2.4, 2.4)" }, StringSplitOptions.None).Length - 1);
 		}
 
 		[Fact]
