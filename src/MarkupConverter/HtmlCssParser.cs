@@ -371,18 +371,23 @@ namespace MovieMaker.HtmlService.MarkupConverter
 		/// </summary>
 		private static string ParseWord(string styleValue, ref int nextIndex)
 		{
-			while (nextIndex < styleValue.Length && (char.IsWhiteSpace(styleValue[nextIndex]) || styleValue[nextIndex] == ',' || styleValue[nextIndex] == '/'))
+			while (nextIndex < styleValue.Length && IsWordSeparator(styleValue[nextIndex]))
 			{
 				nextIndex++;
 			}
 			int start = nextIndex;
 			int depth = 0;
-			while (nextIndex < styleValue.Length && (depth > 0 || !(char.IsWhiteSpace(styleValue[nextIndex]) || styleValue[nextIndex] == ',' || styleValue[nextIndex] == '/')))
+			while (nextIndex < styleValue.Length && (depth > 0 || !IsWordSeparator(styleValue[nextIndex])))
 			{
 				depth += styleValue[nextIndex] == '(' ? 1 : styleValue[nextIndex] == ')' ? -1 : 0;
 				nextIndex++;
 			}
 			return styleValue.Substring(start, nextIndex - start);
+		}
+
+		private static bool IsWordSeparator(char c)
+		{
+			return char.IsWhiteSpace(c) || c == ',' || c == '/';
 		}
 
 		private static string Capitalize(string keyword)

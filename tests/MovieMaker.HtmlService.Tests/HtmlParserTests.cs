@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml;
 using MovieMaker.HtmlService.MarkupConverter;
 using Xunit;
@@ -46,15 +47,7 @@ namespace MovieMaker.HtmlService.Tests
 
 		private static string[] Names(XmlNodeList nodes)
 		{
-			var names = new System.Collections.Generic.List<string>();
-			foreach (XmlNode node in nodes)
-			{
-				if (node is XmlElement)
-				{
-					names.Add(node.Name);
-				}
-			}
-			return names.ToArray();
+			return nodes.OfType<XmlElement>().Select(node => node.Name).ToArray();
 		}
 	}
 }
