@@ -17,7 +17,7 @@ namespace MovieMaker.HtmlService.Converter
 			font = "Arial";
 			// Single quotes are trimmed from the ends of the whole list only; the fallback list is
 			// appended after the caller's fonts.
-			foreach (string fontName in ((!string.IsNullOrEmpty(fontFamily)) ? (fontFamily.Trim(new char[] { '\'' }) + ",Arial,Times New Roman,Microsoft YaHei,Noto Sans JP,Malgun Gothic,Gadugi") : "Arial,Times New Roman,Microsoft YaHei,Noto Sans JP,Malgun Gothic,Gadugi").Split(new char[] { ',' }))
+			foreach (string fontName in ((!string.IsNullOrEmpty(fontFamily)) ? (fontFamily.Trim(new char[] { '\'' }) + "," + FallbackFont) : FallbackFont).Split(new char[] { ',' }))
 			{
 				Typeface typeface = new Typeface(new FontFamily(fontName), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal);
 				GlyphTypeface gt;
