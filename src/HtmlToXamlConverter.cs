@@ -89,7 +89,7 @@ namespace MovieMaker.HtmlService
                 items.Add(textModel);
 
                 // Convert the body
-                string xaml = GeneratXaml(divXml, textModel);
+                string xaml = GenerateXaml(divXml, textModel);
                 textModel.SectionContent = xaml;
 
                 textNo++;
@@ -105,9 +105,9 @@ namespace MovieMaker.HtmlService
             return items;
         }
 
-        private void ConverterDivToGroup(XmlElement HtmlDocument, ref List<EditItemBase> items)
+        private void ConverterDivToGroup(XmlElement parentElement, ref List<EditItemBase> items)
         {
-            XmlNodeList xmlNodeList = HtmlDocument.SelectNodes("//div[@class='svgPanel']");
+            XmlNodeList xmlNodeList = parentElement.SelectNodes("//div[@class='svgPanel']");
             foreach (XmlElement div in xmlNodeList)
             {
                 SvgGroupModel svgGroupModel = new SvgGroupModel();
@@ -175,11 +175,11 @@ namespace MovieMaker.HtmlService
 
         }
 
-        private void ConverterDivToGraphic(XmlElement HtmlDocument, ref List<EditItemBase> items, string className = "svgelement")
+        private void ConverterDivToGraphic(XmlElement parentElement, ref List<EditItemBase> items, string className = "svgelement")
         {
             // The XPath starts with ".//", so the search runs only under the element passed in.
             // Each group therefore collects only its own child-class elements.
-            XmlNodeList xmlNodeList = HtmlDocument.SelectNodes($".//div[@class='{className}']");
+            XmlNodeList xmlNodeList = parentElement.SelectNodes($".//div[@class='{className}']");
             foreach (XmlElement div in xmlNodeList)
             {
                 SvgItemModel item = new SvgItemModel();
@@ -237,9 +237,9 @@ namespace MovieMaker.HtmlService
             }
         }
 
-        private void ConverterSvgToGraphic(XmlElement HtmlDocument, ref List<EditItemBase> items, string className = "svgelement")
+        private void ConverterSvgToGraphic(XmlElement parentElement, ref List<EditItemBase> items, string className = "svgelement")
         {
-            XmlNodeList xmlNodeList = HtmlDocument.SelectNodes($".//svg[@class='{className}']");
+            XmlNodeList xmlNodeList = parentElement.SelectNodes($".//svg[@class='{className}']");
             foreach (XmlElement svgXmlElement in xmlNodeList)
             {
                 // create viewbox
@@ -524,7 +524,7 @@ namespace MovieMaker.HtmlService
         /// Fills the text model's geometry and font fields from the box and its inner text div, and
         /// returns the serialised Section markup for the text content.
         /// </summary>
-        private string GeneratXaml(XmlElement xmlElement, TextModel textModel)
+        private string GenerateXaml(XmlElement xmlElement, TextModel textModel)
         {
             XmlDocument xamlDocument = new XmlDocument();
             XmlElement rootElement = xamlDocument.CreateElement(null, "Section", _xamlNamespace);
@@ -604,7 +604,7 @@ namespace MovieMaker.HtmlService
         /// node, depth first. Returns the largest span font size, in px, found in this subtree, or
         /// 0 if there is none.
         /// </summary>
-        private double AddBlock(XmlElement parentxmlElement, XmlNode xmlNode)
+        private double AddBlock(XmlElement parentXamlElement, XmlNode xmlNode)
         {
             double maxFontSize = 0;
 
@@ -616,7 +616,7 @@ namespace MovieMaker.HtmlService
                 // this text sits outside any Paragraph.
                 if (sourceChildNode is XmlText)
                 {
-                    AddTextRun(parentxmlElement, sourceChildNode.Value);
+                    AddTextRun(parentXamlElement, sourceChildNode.Value);
                     continue;
                 }
 
@@ -624,14 +624,14 @@ namespace MovieMaker.HtmlService
                 {
                     continue;
                 }
-                XmlElement htmlElement = null;
+                XmlElement xamlElement = null;
                 switch (sourceChildNode.Name)
                 {
                     case "div":
-                        htmlElement = parentxmlElement.OwnerDocument.CreateElement(null, "Paragraph", _xamlNamespace);
+                        xamlElement = parentXamlElement.OwnerDocument.CreateElement(null, "Paragraph", _xamlNamespace);
                         break;
                     case "span":
-                        htmlElement = parentxmlElement.OwnerDocument.CreateElement(null, "Run", _xamlNamespace);
+                        xamlElement = parentXamlElement.OwnerDocument.CreateElement(null, "Run", _xamlNamespace);
                         break;
                     // A "br" creates no element, so the check below skips it and it adds nothing
                     // to the markup. Any other unknown tag is skipped along with all of its
@@ -643,14 +643,14 @@ namespace MovieMaker.HtmlService
                 }
 
 
-                if (htmlElement != null)
+                if (xamlElement != null)
                 {
 
                     Dictionary<string, string> inheritedProperties = new Dictionary<string, string>();
                     // The parent's formatting is read again for each child, because the parent's
                     // attributes can change while its children are added (AddTextRun sets
                     // FontFamily on it).
-                    XamlToHtmlByDocument.GetFormattingProperties(parentxmlElement.Attributes, inheritedProperties);
+                    XamlToHtmlByDocument.GetFormattingProperties(parentXamlElement.Attributes, inheritedProperties);
 
                     // Analyze local properties
                     GetElementProperties((XmlElement)sourceChildNode, out localProperties);
@@ -665,7 +665,7 @@ namespace MovieMaker.HtmlService
                     }
 
                     // Apply element properties
-                    ApplyLocalProperties(htmlElement, localProperties);
+                    ApplyLocalProperties(xamlElement, localProperties);
 
                     // The largest span size found under this child alone.
                     double max = 0;
@@ -684,13 +684,13 @@ namespace MovieMaker.HtmlService
                         // 冲突: font没有孩子节点,纯粹用于设置字段属性
                         if (!sourceChildNode.HasChildNodes || string.IsNullOrWhiteSpace(sourceChildNode.InnerText))
                         {
-                            AddTextRun(htmlElement, " ");
+                            AddTextRun(xamlElement, " ");
                         }
                         else
                         {
                             // The nested maximum is merged into this level's maximum, so the size
                             // returned from a div covers every span inside it, at any depth.
-                            max = AddBlock(htmlElement, sourceChildNode);
+                            max = AddBlock(xamlElement, sourceChildNode);
                             if (max > maxFontSize)
                             {
                                 maxFontSize = max;
@@ -699,7 +699,7 @@ namespace MovieMaker.HtmlService
                     }
                     else
                     {
-                        max = AddBlock(htmlElement, sourceChildNode);
+                        max = AddBlock(xamlElement, sourceChildNode);
                         if (max > maxFontSize)
                         {
                             maxFontSize = max;
@@ -710,14 +710,14 @@ namespace MovieMaker.HtmlService
                     // spans, not its earlier siblings', so its line height follows its biggest text.
                     // A zero maximum means no span set a size, and the paragraph's own FontSize is
                     // left alone.
-                    if (htmlElement.Name == "Paragraph" && max > 0)
+                    if (xamlElement.Name == "Paragraph" && max > 0)
                     {
-                        htmlElement.SetAttribute("FontSize", max.ToString());
+                        xamlElement.SetAttribute("FontSize", max.ToString());
                     }
 
 
 
-                    parentxmlElement.AppendChild(htmlElement);
+                    parentXamlElement.AppendChild(xamlElement);
                 }
             }
 
@@ -968,7 +968,7 @@ namespace MovieMaker.HtmlService
                         SetPropertyValue(xamlElement, TextElement.BackgroundProperty, (string)propertyEnumerator.Value);
                         break;
 
-                    // Paragrpaph attributes
+                    // Paragraph attributes
                     case "text-align":
                         xamlElement.SetAttribute("TextAlignment", (string)propertyEnumerator.Value);
                         break;

@@ -64,8 +64,8 @@ namespace MovieMaker.HtmlService
                 if (fItem is TextModel)
                 {
                     TextModel fontCanvasItem = (TextModel)fItem;
-                    var containerElemet = htmlDocument.SelectSingleNode("//div[@id='" + fontCanvasItem.ID + "']") as XmlElement;
-                    if (containerElemet == null)
+                    var containerElement = htmlDocument.SelectSingleNode("//div[@id='" + fontCanvasItem.ID + "']") as XmlElement;
+                    if (containerElement == null)
                     {
                         continue;
                     }
@@ -73,7 +73,7 @@ namespace MovieMaker.HtmlService
                     // inlineStyleProperty holds the new values. When the attribute already has
                     // properties, only those keys are written back, with new values replacing old
                     // ones. When it is empty, all new values are written.
-                    GetHtmlElementStyleProperty(containerElemet, writtenStyleProperty);
+                    GetHtmlElementStyleProperty(containerElement, writtenStyleProperty);
                     // These dictionaries are shared across all items, and the helper methods
                     // leave the previous item's values in inlineStyleProperty, so it is emptied
                     // before the new values are added.
@@ -84,49 +84,49 @@ namespace MovieMaker.HtmlService
                     inlineStyleProperty.Add("top", string.Format("{0}%", fontCanvasItem.Top));
                     inlineStyleProperty.Add("left", string.Format("{0}%", fontCanvasItem.Left));
 
-                    containerElemet.SetAttribute("style", GenerateStyleProperty(writtenStyleProperty, inlineStyleProperty));//style
+                    containerElement.SetAttribute("style", GenerateStyleProperty(writtenStyleProperty, inlineStyleProperty));//style
 
-                    containerElemet.SetAttribute("data-center-x", fontCanvasItem.X.ToString());
-                    containerElemet.SetAttribute("data-center-y", fontCanvasItem.Y.ToString());
+                    containerElement.SetAttribute("data-center-x", fontCanvasItem.X.ToString());
+                    containerElement.SetAttribute("data-center-y", fontCanvasItem.Y.ToString());
                     if (fontCanvasItem.IsStickerModel)
                     {
-                        containerElemet.SetAttribute("bubble_original_size", fontCanvasItem.BubbleText.BubbleOriginalSize);
-                        containerElemet.SetAttribute("bubble_content_rec", fontCanvasItem.BubbleText.BubbleContentRec);
-                        containerElemet.SetAttribute("scale_x", fontCanvasItem.BubbleText.ScaleX);
-                        containerElemet.SetAttribute("scale_y", fontCanvasItem.BubbleText.ScaleY);
-                        containerElemet.SetAttribute("transform_x", fontCanvasItem.BubbleText.TransformX);
-                        containerElemet.SetAttribute("transform_y", fontCanvasItem.BubbleText.TransformY);
-                        containerElemet.SetAttribute("alignment", fontCanvasItem.BubbleText.Alignment);
+                        containerElement.SetAttribute("bubble_original_size", fontCanvasItem.BubbleText.BubbleOriginalSize);
+                        containerElement.SetAttribute("bubble_content_rec", fontCanvasItem.BubbleText.BubbleContentRec);
+                        containerElement.SetAttribute("scale_x", fontCanvasItem.BubbleText.ScaleX);
+                        containerElement.SetAttribute("scale_y", fontCanvasItem.BubbleText.ScaleY);
+                        containerElement.SetAttribute("transform_x", fontCanvasItem.BubbleText.TransformX);
+                        containerElement.SetAttribute("transform_y", fontCanvasItem.BubbleText.TransformY);
+                        containerElement.SetAttribute("alignment", fontCanvasItem.BubbleText.Alignment);
                     }
                     else
                     {
                         // Clearing the bubble attributes lets an item that stopped being a sticker
                         // drop values left over from an earlier save.
-                        containerElemet.RemoveAttribute("bubble_original_size");
-                        containerElemet.RemoveAttribute("bubble_content_rec");
-                        containerElemet.RemoveAttribute("scale_x");
-                        containerElemet.RemoveAttribute("scale_y");
-                        containerElemet.RemoveAttribute("transform_x");
-                        containerElemet.RemoveAttribute("transform_y");
-                        containerElemet.RemoveAttribute("alignment");
+                        containerElement.RemoveAttribute("bubble_original_size");
+                        containerElement.RemoveAttribute("bubble_content_rec");
+                        containerElement.RemoveAttribute("scale_x");
+                        containerElement.RemoveAttribute("scale_y");
+                        containerElement.RemoveAttribute("transform_x");
+                        containerElement.RemoveAttribute("transform_y");
+                        containerElement.RemoveAttribute("alignment");
                     }
 
 
                     // The two dictionaries are passed in swapped order. Inside the callee, the
                     // element's existing style is named inlineStyles and the new geometry values
                     // are named writtenStyles.
-                    WriteSectionElementContent(fontCanvasItem, containerElemet, scale, writtenStyleProperty, inlineStyleProperty);//content
+                    WriteSectionElementContent(fontCanvasItem, containerElement, scale, writtenStyleProperty, inlineStyleProperty);//content
                 }
                 else if (fItem is SvgItemModel)
                 {
                     SvgItemModel svgItem = (SvgItemModel)fItem;
-                    var containerElemet = htmlDocument.SelectSingleNode("//*[@id='" + svgItem.ID + "']") as XmlElement;
-                    if (containerElemet == null)
+                    var containerElement = htmlDocument.SelectSingleNode("//*[@id='" + svgItem.ID + "']") as XmlElement;
+                    if (containerElement == null)
                     {
                         continue;
                     }
                     Dictionary<string, string> styleProperty = new Dictionary<string, string>();
-                    GetHtmlElementStyleProperty(containerElemet, writtenStyleProperty);
+                    GetHtmlElementStyleProperty(containerElement, writtenStyleProperty);
                     // Width and height are fractions of the parent. For example, 0.25 is written
                     // as "25%".
                     styleProperty.Add("width", string.Format("{0}%", svgItem.Width * 100d));
@@ -143,18 +143,18 @@ namespace MovieMaker.HtmlService
                     styleProperty.Add("top", string.Format("{0}%", svgItem.Top));
                     styleProperty.Add("left", string.Format("{0}%", svgItem.Left));
 
-                    WriteSvgElementContent(containerElemet, writtenStyleProperty, styleProperty);
+                    WriteSvgElementContent(containerElement, writtenStyleProperty, styleProperty);
                 }
                 else if (fItem is SvgGroupModel)
                 {
                     SvgGroupModel svgItem = (SvgGroupModel)fItem;
-                    var containerElemet = htmlDocument.SelectSingleNode("//*[@id='" + svgItem.ID + "']") as XmlElement;
-                    if (containerElemet == null)
+                    var containerElement = htmlDocument.SelectSingleNode("//*[@id='" + svgItem.ID + "']") as XmlElement;
+                    if (containerElement == null)
                     {
                         continue;
                     }
                     Dictionary<string, string> styleProperty = new Dictionary<string, string>();
-                    GetHtmlElementStyleProperty(containerElemet, writtenStyleProperty);
+                    GetHtmlElementStyleProperty(containerElement, writtenStyleProperty);
                     styleProperty.Add("width", string.Format("{0}%", svgItem.Width * 100d));
                     styleProperty.Add("height", string.Format("{0}%", svgItem.Height * 100d));
                     styleProperty.Add("-webkit-transform", string.Format("rotate({0}deg) skew({1}deg,{2}deg)", svgItem.Rotate, svgItem.SkewX, svgItem.SkewY));
@@ -165,7 +165,7 @@ namespace MovieMaker.HtmlService
                     styleProperty.Add("top", string.Format("{0}%", svgItem.Top));
                     styleProperty.Add("left", string.Format("{0}%", svgItem.Left));
 
-                    WriteSvgElementContent(containerElemet, writtenStyleProperty, styleProperty);
+                    WriteSvgElementContent(containerElement, writtenStyleProperty, styleProperty);
                 }
             }
 
@@ -185,26 +185,26 @@ namespace MovieMaker.HtmlService
         }
 
 
-        private void WriteSvgElementContent(XmlElement contranerElement, Dictionary<string, string> inlineStyles, Dictionary<string, string> writtenStyles)
+        private void WriteSvgElementContent(XmlElement containerElement, Dictionary<string, string> inlineStyles, Dictionary<string, string> writtenStyles)
         {
-            contranerElement.SetAttribute("style", GenerateStyleProperty(inlineStyles, writtenStyles));
+            containerElement.SetAttribute("style", GenerateStyleProperty(inlineStyles, writtenStyles));
         }
 
-        private void WriteSectionElementContent(TextModel fontCanvasItem, XmlElement contranerElement, double scale, Dictionary<string, string> inlineStyles, Dictionary<string, string> writtenStyles)
+        private void WriteSectionElementContent(TextModel fontCanvasItem, XmlElement containerElement, double scale, Dictionary<string, string> inlineStyles, Dictionary<string, string> writtenStyles)
         {
             XmlDocument sectionDocument = new XmlDocument();
             sectionDocument.LoadXml(fontCanvasItem.SectionContent);
             var sectionNode = sectionDocument.FirstChild as XmlElement;
-            var textElement = contranerElement.SelectSingleNode("div[contains(@class,'text')]") as XmlElement;
+            var textElement = containerElement.SelectSingleNode("div[contains(@class,'text')]") as XmlElement;
 
             GetHtmlElementStyleProperty(textElement, inlineStyles);
             GetFormattingProperties(sectionNode.Attributes, writtenStyles);
 
-            double lineheight = fontCanvasItem.LineHeight;
+            double lineHeight = fontCanvasItem.LineHeight;
             // A line height of exactly 1 maps to "normal". Any other value, such as 1.5, is
             // written unitless as "1.5". The dictionary was just cleared by
             // GetFormattingProperties, which never produces line-height, so Add cannot collide.
-            writtenStyles.Add("line-height", lineheight == 1f ? "normal" : lineheight.ToString());
+            writtenStyles.Add("line-height", lineHeight == 1f ? "normal" : lineHeight.ToString());
             if (!inlineStyles.ContainsKey("line-height"))
             {
                 inlineStyles.Add("line-height", "normal");
