@@ -57,8 +57,8 @@ namespace MovieMaker.HtmlService
 
         private string ConverterTo(XmlElement htmlDocument, IEnumerable<EditItemBase> fontItems, double scale)
         {
-            Dictionary<string, string> inlineStyleProperty = new Dictionary<string, string>();
             Dictionary<string, string> writtenStyleProperty = new Dictionary<string, string>();
+            Dictionary<string, string> inlineStyleProperty = new Dictionary<string, string>();
             foreach (var fItem in fontItems)
             {
                 if (fItem is TextModel)
@@ -69,22 +69,22 @@ namespace MovieMaker.HtmlService
                     {
                         continue;
                     }
-                    // writtenStyleProperty holds the element's current style attribute and
-                    // inlineStyleProperty holds the new values. When the attribute already has
+                    // inlineStyleProperty holds the element's current style attribute and
+                    // writtenStyleProperty holds the new values. When the attribute already has
                     // properties, only those keys are written back, with new values replacing old
                     // ones. When it is empty, all new values are written.
-                    GetHtmlElementStyleProperty(containerElement, writtenStyleProperty);
+                    GetHtmlElementStyleProperty(containerElement, inlineStyleProperty);
                     // These dictionaries are shared across all items, and the helper methods
-                    // leave the previous item's values in inlineStyleProperty, so it is emptied
+                    // leave the previous item's values in writtenStyleProperty, so it is emptied
                     // before the new values are added.
-                    inlineStyleProperty.Clear();
-                    inlineStyleProperty.Add("width", string.Format("{0}px", fontCanvasItem.Width * scale));//scalable
-                    inlineStyleProperty.Add("height", string.Format("{0}px", fontCanvasItem.Height * scale));
-                    inlineStyleProperty.Add("-webkit-transform", string.Format("rotate({0}deg)", fontCanvasItem.Rotate));
-                    inlineStyleProperty.Add("top", string.Format("{0}%", fontCanvasItem.Top));
-                    inlineStyleProperty.Add("left", string.Format("{0}%", fontCanvasItem.Left));
+                    writtenStyleProperty.Clear();
+                    writtenStyleProperty.Add("width", string.Format("{0}px", fontCanvasItem.Width * scale));//scalable
+                    writtenStyleProperty.Add("height", string.Format("{0}px", fontCanvasItem.Height * scale));
+                    writtenStyleProperty.Add("-webkit-transform", string.Format("rotate({0}deg)", fontCanvasItem.Rotate));
+                    writtenStyleProperty.Add("top", string.Format("{0}%", fontCanvasItem.Top));
+                    writtenStyleProperty.Add("left", string.Format("{0}%", fontCanvasItem.Left));
 
-                    containerElement.SetAttribute("style", GenerateStyleProperty(writtenStyleProperty, inlineStyleProperty));//style
+                    containerElement.SetAttribute("style", GenerateStyleProperty(inlineStyleProperty, writtenStyleProperty));//style
 
                     containerElement.SetAttribute("data-center-x", fontCanvasItem.X.ToString());
                     containerElement.SetAttribute("data-center-y", fontCanvasItem.Y.ToString());
@@ -112,10 +112,7 @@ namespace MovieMaker.HtmlService
                     }
 
 
-                    // The two dictionaries are passed in swapped order. Inside the callee, the
-                    // element's existing style is named inlineStyles and the new geometry values
-                    // are named writtenStyles.
-                    WriteSectionElementContent(fontCanvasItem, containerElement, scale, writtenStyleProperty, inlineStyleProperty);//content
+                    WriteSectionElementContent(fontCanvasItem, containerElement, scale, inlineStyleProperty, writtenStyleProperty);//content
                 }
                 else if (fItem is SvgItemModel)
                 {
@@ -126,7 +123,7 @@ namespace MovieMaker.HtmlService
                         continue;
                     }
                     Dictionary<string, string> styleProperty = new Dictionary<string, string>();
-                    GetHtmlElementStyleProperty(containerElement, writtenStyleProperty);
+                    GetHtmlElementStyleProperty(containerElement, inlineStyleProperty);
                     // Width and height are fractions of the parent. For example, 0.25 is written
                     // as "25%".
                     styleProperty.Add("width", string.Format("{0}%", svgItem.Width * 100d));
@@ -135,15 +132,15 @@ namespace MovieMaker.HtmlService
                     // The -webkit-transform key is added to the existing style when it is missing.
                     // The merge only emits keys found in the first dictionary, so without this the
                     // rotate/skew value would be dropped.
-                    if (!writtenStyleProperty.ContainsKey("-webkit-transform"))
+                    if (!inlineStyleProperty.ContainsKey("-webkit-transform"))
                     {
-                        writtenStyleProperty.Add("-webkit-transform", string.Format("rotate({0}deg) skew({1}deg,{2}deg)", svgItem.Rotate, svgItem.SkewX, svgItem.SkewY));
+                        inlineStyleProperty.Add("-webkit-transform", string.Format("rotate({0}deg) skew({1}deg,{2}deg)", svgItem.Rotate, svgItem.SkewX, svgItem.SkewY));
                     }
 
                     styleProperty.Add("top", string.Format("{0}%", svgItem.Top));
                     styleProperty.Add("left", string.Format("{0}%", svgItem.Left));
 
-                    WriteSvgElementContent(containerElement, writtenStyleProperty, styleProperty);
+                    WriteSvgElementContent(containerElement, inlineStyleProperty, styleProperty);
                 }
                 else if (fItem is SvgGroupModel)
                 {
@@ -154,18 +151,18 @@ namespace MovieMaker.HtmlService
                         continue;
                     }
                     Dictionary<string, string> styleProperty = new Dictionary<string, string>();
-                    GetHtmlElementStyleProperty(containerElement, writtenStyleProperty);
+                    GetHtmlElementStyleProperty(containerElement, inlineStyleProperty);
                     styleProperty.Add("width", string.Format("{0}%", svgItem.Width * 100d));
                     styleProperty.Add("height", string.Format("{0}%", svgItem.Height * 100d));
                     styleProperty.Add("-webkit-transform", string.Format("rotate({0}deg) skew({1}deg,{2}deg)", svgItem.Rotate, svgItem.SkewX, svgItem.SkewY));
-                    if (!writtenStyleProperty.ContainsKey("-webkit-transform"))
+                    if (!inlineStyleProperty.ContainsKey("-webkit-transform"))
                     {
-                        writtenStyleProperty.Add("-webkit-transform", string.Format("rotate({0}deg) skew({1}deg,{2}deg)", svgItem.Rotate, svgItem.SkewX, svgItem.SkewY));
+                        inlineStyleProperty.Add("-webkit-transform", string.Format("rotate({0}deg) skew({1}deg,{2}deg)", svgItem.Rotate, svgItem.SkewX, svgItem.SkewY));
                     }
                     styleProperty.Add("top", string.Format("{0}%", svgItem.Top));
                     styleProperty.Add("left", string.Format("{0}%", svgItem.Left));
 
-                    WriteSvgElementContent(containerElement, writtenStyleProperty, styleProperty);
+                    WriteSvgElementContent(containerElement, inlineStyleProperty, styleProperty);
                 }
             }
 
