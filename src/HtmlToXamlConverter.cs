@@ -152,14 +152,12 @@ namespace MovieMaker.HtmlService
 
                 if (divProperties.ContainsKey("background"))
                 {
-                    string bgColor = divProperties["background"].ToString();
-                    svgGroupModel.Background = bgColor;
+                    svgGroupModel.Background = divProperties["background"].ToString();
                 }
 
                 if (divProperties.ContainsKey("opacity"))
                 {
-                    double opacity = double.Parse(divProperties["opacity"].ToString());
-                    svgGroupModel.Opacity = opacity;
+                    svgGroupModel.Opacity = double.Parse(divProperties["opacity"].ToString());
                 }
 
 
@@ -222,14 +220,12 @@ namespace MovieMaker.HtmlService
 
                 if (divProperties.ContainsKey("background"))
                 {
-                    string bgColor = divProperties["background"].ToString();
-                    item.Background = bgColor;
+                    item.Background = divProperties["background"].ToString();
                 }
 
                 if (divProperties.ContainsKey("opacity"))
                 {
-                    double opacity = double.Parse(divProperties["opacity"].ToString());
-                    item.Opacity = opacity;
+                    item.Opacity = double.Parse(divProperties["opacity"].ToString());
                 }
 
 
@@ -315,8 +311,7 @@ namespace MovieMaker.HtmlService
 
                 if (divProperties.ContainsKey("background"))
                 {
-                    string bgColor = divProperties["background"].ToString();
-                    item.Background = bgColor;
+                    item.Background = divProperties["background"].ToString();
                 }
 
                 items.Add(item);
@@ -381,22 +376,17 @@ namespace MovieMaker.HtmlService
                             // A path with no "d" leaves svgBase null, and it is skipped below.
                             if (localProperties.ContainsKey("d"))
                             {
-                                string data = localProperties["d"].ToString();
-                                svgBase = new SvgPathModel { Data = data };
+                                svgBase = new SvgPathModel { Data = localProperties["d"].ToString() };
                             }
                             break;
                         case "circle":
                             {
                                 // 计算Circle的坐标点
-                                double X = GetSize(localProperties, "cx");
-                                double Y = GetSize(localProperties, "cy");
-                                double Radius = GetSize(localProperties, "r");
-
                                 svgBase = new SvgCircleModel
                                 {
-                                    X = X,
-                                    Y = Y,
-                                    Radius = Radius
+                                    X = GetSize(localProperties, "cx"),
+                                    Y = GetSize(localProperties, "cy"),
+                                    Radius = GetSize(localProperties, "r")
                                 };
                             }
                             break;
@@ -406,17 +396,12 @@ namespace MovieMaker.HtmlService
                         default:
                             {
                                 // 计算rect的坐标点
-                                double x = GetSize(localProperties, "x");
-                                double y = GetSize(localProperties, "y");
-                                double width = GetSize(localProperties, "width");
-                                double height = GetSize(localProperties, "height");
-
                                 svgBase = new SvgRectModel
                                 {
-                                    X = x,
-                                    Y = y,
-                                    Width = width,
-                                    Height = height
+                                    X = GetSize(localProperties, "x"),
+                                    Y = GetSize(localProperties, "y"),
+                                    Width = GetSize(localProperties, "width"),
+                                    Height = GetSize(localProperties, "height")
                                 };
                             }
                             break;
@@ -537,8 +522,7 @@ namespace MovieMaker.HtmlService
 
             if (headingProperties.ContainsKey("z-index"))
             {
-                int index = int.Parse(headingProperties["z-index"].ToString());
-                textModel.Index = index;
+                textModel.Index = int.Parse(headingProperties["z-index"].ToString());
             }
 
             textModel.ID = xmlElement.GetAttribute("id");

@@ -208,7 +208,7 @@ namespace MovieMaker.HtmlService
             }
             // The model's own scale is multiplied by the output scale. For example, ScaleX 1.5 on
             // the full-screen pass gives scale(3.6, ...).
-            writtenStyles.Add("-webkit-transform", string.Format("scale({0}, {1})", (double)fontCanvasItem.ScaleX * scale, (double)fontCanvasItem.ScaleY * scale));
+            writtenStyles.Add("-webkit-transform", string.Format("scale({0}, {1})", fontCanvasItem.ScaleX * scale, fontCanvasItem.ScaleY * scale));
             // The merge only emits keys of the existing style, so the key is added when missing.
             if (!inlineStyles.ContainsKey("-webkit-transform"))
             {

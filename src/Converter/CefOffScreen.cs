@@ -35,13 +35,11 @@ namespace MovieMaker.HtmlService.Converter
 		{
 			// Blocks the caller until the script results arrive; running on the thread pool keeps
 			// the awaits off the calling thread's context.
-			return Task.Run<Size>(async () =>
+			return Task.Run(async () =>
 			{
 				Size boundSize = new Size(0.0, 0.0);
-				string script = "setDivHtml";
-				await this._chromiumWebBrowser.EvaluateScriptAsync(script, new object[] { divHtml });
-				script = "getBoundingClientRect()";
-				JavascriptResponse response = await this._chromiumWebBrowser.EvaluateScriptAsync(script);
+				await this._chromiumWebBrowser.EvaluateScriptAsync("setDivHtml", new object[] { divHtml });
+				JavascriptResponse response = await this._chromiumWebBrowser.EvaluateScriptAsync("getBoundingClientRect()");
 				// A null result, missing key or bad JSON leaves the size at 0 x 0 rather than
 				// throwing.
 				if (response.Result != null)
@@ -71,8 +69,7 @@ namespace MovieMaker.HtmlService.Converter
 			// Both values are written inside the task, so they are read only after Wait returns.
 			Task.Run(async () =>
 			{
-				string method = "setStickerHtml";
-				JavascriptResponse response = await this._chromiumWebBrowser.EvaluateScriptAsync(method, new object[] { divHtml, stickerSize.Width, stickerSize.Height, rotate });
+				JavascriptResponse response = await this._chromiumWebBrowser.EvaluateScriptAsync("setStickerHtml", new object[] { divHtml, stickerSize.Width, stickerSize.Height, rotate });
 				if (response.Result != null)
 				{
 					try
@@ -92,7 +89,7 @@ namespace MovieMaker.HtmlService.Converter
 				}
 			}).Wait();
 			// If the script fails or returns nothing, this is (0, 0 x 0).
-			return Tuple.Create<double, Size>(fontSize, boundSize);
+			return Tuple.Create(fontSize, boundSize);
 		}
 	}
 }
