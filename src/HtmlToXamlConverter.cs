@@ -878,7 +878,7 @@ namespace MovieMaker.HtmlService
                                 // Both the standard and the prefixed transform go to the same
                                 // parser. If both are present, the one that comes later in the
                                 // style string is the one parsed last.
-                                HtmlCssParser.ParseWebkittransform(styleValue, ref k, localProperties, styleName, true);
+                                HtmlCssParser.ParseWebkitTransform(styleValue, ref k, localProperties, styleName, true);
                                 break;
 
                             case "left":

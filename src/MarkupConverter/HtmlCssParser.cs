@@ -105,7 +105,7 @@ namespace MovieMaker.HtmlService.MarkupConverter
 		/// rotate(Rdeg) as "rotate", skew(X, Y), skewX() and skewY() as "skewX" and "skewY",
 		/// scale(a, b) as "scale" = "a,b".
 		/// </summary>
-		public static void ParseWebkittransform(string styleValue, ref int nextIndex, Hashtable localProperties, string propertyName, bool mustBeNonNegative)
+		public static void ParseWebkitTransform(string styleValue, ref int nextIndex, Hashtable localProperties, string propertyName, bool mustBeNonNegative)
 		{
 			foreach (Match function in FunctionPattern.Matches(styleValue.Substring(Math.Min(nextIndex, styleValue.Length))))
 			{

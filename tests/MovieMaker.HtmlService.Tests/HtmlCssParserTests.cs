@@ -35,13 +35,13 @@ namespace MovieMaker.HtmlService.Tests
 		}
 
 		[Fact]
-		public void ParseWebkittransform_ReadsRotateSkewAndScale()
+		public void ParseWebkitTransform_ReadsRotateSkewAndScale()
 		{
-			Hashtable table = Run((string v, ref int i, Hashtable t) => HtmlCssParser.ParseWebkittransform(v, ref i, t, "-webkit-transform", true),
+			Hashtable table = Run((string v, ref int i, Hashtable t) => HtmlCssParser.ParseWebkitTransform(v, ref i, t, "-webkit-transform", true),
 				"rotate(30deg) skew(10deg,5deg) scale(1.2, 0.8)");
 			Assert.Equal(new object[] { "30", "10", "5", "1.2,0.8" }, new[] { table["rotate"], table["skewX"], table["skewY"], table["scale"] });
 
-			table = Run((string v, ref int i, Hashtable t) => HtmlCssParser.ParseWebkittransform(v, ref i, t, "transform", true), "skewY(-4deg) scale(2)");
+			table = Run((string v, ref int i, Hashtable t) => HtmlCssParser.ParseWebkitTransform(v, ref i, t, "transform", true), "skewY(-4deg) scale(2)");
 			Assert.Equal(new object[] { null, "-4", "2,2" }, new[] { table["skewX"], table["skewY"], table["scale"] });
 		}
 
