@@ -240,41 +240,36 @@ namespace MovieMaker.HtmlService
             {
                 // create viewbox
                 Hashtable divProperties;
-                // An svg with no shapes still becomes an empty box, so its place and background stay.
-                SvgBoxModel item = CreateSvgViewbox(svgXmlElement, out divProperties) ?? new SvgBoxModel();
+                SvgBoxModel item = CreateSvgViewbox(svgXmlElement, out divProperties);
 
                 // 计算错位
-                if (item != null)
+                double margin_Left = 0;
+                double margin_Top = 0;
+                double margin_Right = 0;
+                double margin_Bottom = 0;
+
+                // Each viewBox side is optional and defaults to 0.
+                if (divProperties.ContainsKey("viewBox-left"))
                 {
-                    double margin_Left = 0;
-                    double margin_Top = 0;
-                    double margin_Right = 0;
-                    double margin_Bottom = 0;
-
-                    // Each viewBox side is optional and defaults to 0.
-                    if (divProperties.ContainsKey("viewBox-left"))
-                    {
-                        margin_Left = double.Parse(divProperties["viewBox-left"].ToString());
-                    }
-                    if (divProperties.ContainsKey("viewBox-top"))
-                    {
-                        margin_Top = double.Parse(divProperties["viewBox-top"].ToString());
-                    }
-                    if (divProperties.ContainsKey("viewBox-right"))
-                    {
-                        margin_Right = double.Parse(divProperties["viewBox-right"].ToString());
-                    }
-                    if (divProperties.ContainsKey("viewBox-bottom"))
-                    {
-                        margin_Bottom = double.Parse(divProperties["viewBox-bottom"].ToString());
-                    }
-
-                    item.Margin_Left = margin_Left;
-                    item.Margin_Top = margin_Top;
-                    item.Margin_Right = margin_Right;
-                    item.Margin_Bottom = margin_Bottom;
-
+                    margin_Left = double.Parse(divProperties["viewBox-left"].ToString());
                 }
+                if (divProperties.ContainsKey("viewBox-top"))
+                {
+                    margin_Top = double.Parse(divProperties["viewBox-top"].ToString());
+                }
+                if (divProperties.ContainsKey("viewBox-right"))
+                {
+                    margin_Right = double.Parse(divProperties["viewBox-right"].ToString());
+                }
+                if (divProperties.ContainsKey("viewBox-bottom"))
+                {
+                    margin_Bottom = double.Parse(divProperties["viewBox-bottom"].ToString());
+                }
+
+                item.Margin_Left = margin_Left;
+                item.Margin_Top = margin_Top;
+                item.Margin_Right = margin_Right;
+                item.Margin_Bottom = margin_Bottom;
 
                 double rotate = 0;
                 if (divProperties.ContainsKey("rotate"))
@@ -320,12 +315,13 @@ namespace MovieMaker.HtmlService
         }
 
         /// <summary>
-        /// Returns the element's style table through the out parameter even when no model is
-        /// created, so the caller can still read its position.
+        /// Returns the element's style table through the out parameter, where the caller reads
+        /// its position. An svg with no shapes still gives an empty box, so its place and
+        /// background stay.
         /// </summary>
         private SvgBoxModel CreateSvgViewbox(XmlElement xmlElement, out Hashtable svgProperties)
         {
-            SvgBoxModel svgBoxModel = null;
+            SvgBoxModel svgBoxModel = new SvgBoxModel();
 
 
 
@@ -340,13 +336,10 @@ namespace MovieMaker.HtmlService
             }
 
             // Every descendant element is taken, not only direct children, so shapes nested in
-            // groups inside the svg come out flat. When the svg has no descendants, null is
-            // returned.
+            // groups inside the svg come out flat.
             XmlNodeList xmlNodeList = xmlElement.GetElementsByTagName("*");
             if (xmlNodeList != null && xmlNodeList.Count > 0)
             {
-                svgBoxModel = new SvgBoxModel();
-
                 foreach (XmlElement htmlElement in xmlNodeList)
                 {
                     // 获取SVG属性
